@@ -1,14 +1,15 @@
 /*
  * Stand-in, off Windows, for the accelerometer's free-fall driver, reached through the same
- * Windows.Devices.Custom names as the real device. Only what STAccelDriver and App use. It answers
- * each buffered IOCTL function code from its own state, which starts as a LIS3DH at +/-2 g with
- * CTRL_REG1 (0x20) selecting 400 Hz, protection on; a test may change that state, and park the
- * disk by setting Parked.
+ * Windows.Devices.Custom names as the real device: only what STAccelDriver uses, and FromIdAsync as
+ * App opens the device. It answers each buffered IOCTL function code from its own state, which
+ * starts as a LIS3DH at +/-2 g with CTRL_REG1 (0x20) selecting 400 Hz, protection on; a test may
+ * change that state, and park the disk by setting Parked.
  */
 using System;
 using System.Threading.Tasks;
 using Windows.Storage.Streams;
 
+// STAccelDriver imports this namespace.
 namespace Windows.Foundation.Metadata { }
 
 namespace Windows.Storage.Streams
