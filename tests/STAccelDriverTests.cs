@@ -33,7 +33,6 @@ namespace HDDFreeFallProtection.Tests
         public void Dispose()
         {
             STAccelDriver.EndFFEventAsync();
-            Thread.Sleep(100);
         }
 
         static void Eventually(Func<bool> condition)
