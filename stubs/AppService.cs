@@ -32,11 +32,14 @@ namespace Windows.Foundation
     }
 
     /// <summary>
-    /// An operation that has already finished, so a Completed handler runs as soon as it is added.
+    /// An operation that runs as a task: a Completed handler runs once the task has finished, at
+    /// once if it already has.
     /// </summary>
-    class CompletedOperation<TResult> : IAsyncOperation<TResult>
+    class TaskOperation<TResult> : IAsyncOperation<TResult>
     {
-        public event Action Completed { add { value(); } remove { } }
+        readonly Task task;
+        public TaskOperation(Task task) { this.task = task; }
+        public event Action Completed { add { task.ContinueWith(done => value()); } remove { } }
     }
 }
 
@@ -72,13 +75,16 @@ namespace Windows.ApplicationModel.AppService
         public ValueSet Message { get; internal set; }
 
         /// <summary>
-        /// Writes the reply line and flushes it before returning.
+        /// Writes and flushes the reply line on the thread pool, so, as on Windows, the send may
+        /// still be under way when this returns.
         /// </summary>
         public IAsyncOperation<AppServiceResponseStatus> SendResponseAsync(ValueSet message)
         {
-            Console.Out.WriteLine(string.Join(";", message.Select(entry => entry.Key + "=" + entry.Value)));
-            Console.Out.Flush();
-            return new CompletedOperation<AppServiceResponseStatus>();
+            return new TaskOperation<AppServiceResponseStatus>(Task.Run(() =>
+            {
+                Console.Out.WriteLine(string.Join(";", message.Select(entry => entry.Key + "=" + entry.Value)));
+                Console.Out.Flush();
+            }));
         }
     }
 

@@ -154,11 +154,9 @@ namespace regKeysBridge
                 };
 
                 var resp = args.Request.SendResponseAsync(returnData);
-                resp.Completed += delegate { };
-
-                // Ends the process right after starting the send, so each launch serves one
-                // request.
-                Environment.Exit(0);
+                // Ends the process once the send has completed, so the reply reaches the app and
+                // each launch serves one request.
+                resp.Completed += delegate { Environment.Exit(0); };
             }
         }
 
