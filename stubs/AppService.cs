@@ -75,16 +75,19 @@ namespace Windows.ApplicationModel.AppService
         public ValueSet Message { get; internal set; }
 
         /// <summary>
-        /// Writes and flushes the reply line on the thread pool, so, as on Windows, the send may
-        /// still be under way when this returns.
+        /// Writes and flushes the reply line on a thread of its own, so, as on Windows, the send may
+        /// still be under way when this returns. That thread keeps the process alive until the
+        /// reply is out, even if the service closes meanwhile.
         /// </summary>
         public IAsyncOperation<AppServiceResponseStatus> SendResponseAsync(ValueSet message)
         {
-            return new TaskOperation<AppServiceResponseStatus>(Task.Run(() =>
+            var send = new Task(() =>
             {
                 Console.Out.WriteLine(string.Join(";", message.Select(entry => entry.Key + "=" + entry.Value)));
                 Console.Out.Flush();
-            }));
+            });
+            new Thread(send.RunSynchronously).Start();
+            return new TaskOperation<AppServiceResponseStatus>(send);
         }
     }
 
