@@ -23,8 +23,8 @@ namespace regKeysBridge
 
         static AppServiceConnection connection = null;
         /// <summary>
-        /// Only Connection_ServiceClosed sets this, and Main waits on it, so the process stays
-        /// alive while the asynchronous connection does its work.
+        /// Connection_ServiceClosed and a failed open set this, and Main waits on it, so the process
+        /// stays alive while the asynchronous connection does its work.
         /// </summary>
         static AutoResetEvent appServiceExit;
 
@@ -100,7 +100,8 @@ namespace regKeysBridge
 
             AppServiceConnectionStatus status = await connection.OpenAsync();
 
-            // Requests can arrive only after Success; every other status is just logged.
+            // Requests can arrive only after Success; every other status is logged and ends the
+            // helper.
             switch (status)
             {
                 case AppServiceConnectionStatus.Success:
@@ -119,6 +120,8 @@ namespace regKeysBridge
                     PrintDebug($"An unkown error occurred while we were trying to open an AppServiceConnection.");
                     break;
             }
+            if (status != AppServiceConnectionStatus.Success)
+                appServiceExit.Set();
         }
 
         private static void Connection_ServiceClosed(AppServiceConnection sender, AppServiceClosedEventArgs args)
@@ -178,6 +181,10 @@ namespace regKeysBridge
             catch
             {
                 return null;
+            }
+            finally
+            {
+                rk.Dispose();
             }
         }
         /// <summary>
