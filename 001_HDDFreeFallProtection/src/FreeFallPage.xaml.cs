@@ -17,6 +17,7 @@ using Windows.UI.Xaml;
 using Windows.UI.Xaml.Controls;
 using Windows.UI.Xaml.Controls.Primitives;
 using Windows.UI.Xaml.Media;
+using Windows.UI.Xaml.Navigation;
 
 namespace HDDFreeFallProtection {
 
@@ -53,6 +54,13 @@ namespace HDDFreeFallProtection {
             FFP_Timer.Interval = new TimeSpan(0, 0, 0, 0, FFP_TimerValue);
 
             InitGUI();
+        }
+
+        /// <summary>
+        /// Detaches this page from the shared timer, so a page created later handles its ticks alone.
+        /// </summary>
+        protected override void OnNavigatedFrom(NavigationEventArgs e) {
+            FFP_Timer.Tick -= FFP_TimerElapseEvent;
         }
 
         /// <summary>
