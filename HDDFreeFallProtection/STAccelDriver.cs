@@ -201,7 +201,7 @@ namespace HDDFreeFallProtection
         public async static Task<int> ReadRegisterAsync(byte reg)
         {
             var iocControlCode = new IOControlCode(DeviceType,
-                                           (UInt16)2450,
+                                           IOCTL.SENSOR_READ_REGISTER_FNCODE,
                                            IOControlAccessMode.Read,
                                            IOControlBufferingMethod.Buffered);
 
@@ -216,7 +216,7 @@ namespace HDDFreeFallProtection
         public async static Task<int> GetAccModelAsync()
         {
             var iocControlCode = new IOControlCode(DeviceType,
-                                       (UInt16)2048,
+                                       IOCTL.SENSOR_ACCEL_GET_CHIP_MODEL_FNCODE,
                                        IOControlAccessMode.Read,
                                        IOControlBufferingMethod.Buffered);
 
@@ -232,7 +232,7 @@ namespace HDDFreeFallProtection
         public async static Task<int> GetAccRangeAsync()
         {
             var iocControlCode = new IOControlCode(DeviceType,
-                           (UInt16)2306,
+                           IOCTL.SENSOR_ACCEL_GET_RANGE_FNCODE,
                            IOControlAccessMode.Read,
                            IOControlBufferingMethod.Buffered);
 
@@ -250,7 +250,7 @@ namespace HDDFreeFallProtection
         public async static Task<bool> GetFFStatusAsync()
         {
             var iocControlCode = new IOControlCode(DeviceType,        //Free fall state
-                           (UInt16)2824,
+                           IOCTL.SENSOR_ACCEL_FREEFALL_GET_ENABLED_STATE_FNCODE,
                            IOControlAccessMode.Read,
                            IOControlBufferingMethod.Buffered);
 
@@ -268,7 +268,7 @@ namespace HDDFreeFallProtection
         public async static Task SetFFStatusAsync(bool status)
         {
             var iocControlCode = new IOControlCode(DeviceType,
-                                       (UInt16)2816,
+                                       IOCTL.SENSOR_ACCEL_FREEFALL_ENABLE_FNCODE,
                                        IOControlAccessMode.Write,
                                        IOControlBufferingMethod.Buffered);
 
@@ -285,7 +285,7 @@ namespace HDDFreeFallProtection
         public async static Task<int> GetFFThresholdAsync()
         {
             var iocControlCode = new IOControlCode(DeviceType,
-                                       (UInt16)2821,
+                                       IOCTL.SENSOR_ACCEL_FREEFALL_GET_THRESHOLD_FNCODE,
                                        IOControlAccessMode.Read,
                                        IOControlBufferingMethod.Buffered);
 
@@ -299,7 +299,7 @@ namespace HDDFreeFallProtection
         public async static Task SetFFThresholdAsync(int threshold)
         {
             var iocControlCode = new IOControlCode(DeviceType,
-                                       (UInt16)2820,
+                                       IOCTL.SENSOR_ACCEL_FREEFALL_SET_THRESHOLD_FNCODE,
                                        IOControlAccessMode.Write,
                                        IOControlBufferingMethod.Buffered);
 
@@ -318,7 +318,7 @@ namespace HDDFreeFallProtection
         public async static Task SetFFDurationAsync(int duration)
         {
             var iocControlCode = new IOControlCode(DeviceType,
-                                       (UInt16)2822,
+                                       IOCTL.SENSOR_ACCEL_FREEFALL_SET_DURATION_FNCODE,
                                        IOControlAccessMode.Write,
                                        IOControlBufferingMethod.Buffered);
 
@@ -337,7 +337,7 @@ namespace HDDFreeFallProtection
         public async static Task<int> GetFFDurationAsync()
         {
             var iocControlCode = new IOControlCode(DeviceType,
-                                       (UInt16)2823,
+                                       IOCTL.SENSOR_ACCEL_FREEFALL_GET_DURATION_FNCODE,
                                        IOControlAccessMode.Read,
                                        IOControlBufferingMethod.Buffered);
 
@@ -355,7 +355,7 @@ namespace HDDFreeFallProtection
         public async static void RunFFEventAsync()
         {
             var iocControlCode = new IOControlCode(DeviceType,
-                                       (UInt16)2817,
+                                       IOCTL.SENSOR_ACCEL_FREEFALL_WAIT_FOR_STATE_CHANGE_FNCODE,
                                        IOControlAccessMode.Read,
                                        IOControlBufferingMethod.Buffered);
 

@@ -7,6 +7,7 @@
  */
 using System;
 using System.Threading.Tasks;
+using HDDFreeFallProtection;
 using Windows.Storage.Streams;
 
 // STAccelDriver imports this namespace.
@@ -74,16 +75,16 @@ namespace Windows.Devices.Custom
             byte[] output = (outputBuffer as ArrayBuffer)?.Array;
             switch (ioControlCode.Function)
             {
-                case 2048: return Answer(output, 0, Model);
-                case 2306: return Answer(output, sizeof(int), FullScaleSetting);
-                case 2450: output[0] = Registers[input[0]]; return 1;
-                case 2816: Enabled = input[0] != 0; return 0;
-                case 2824: return Answer(output, 0, Enabled ? 1 : 0);
-                case 2820: Threshold = input[0]; return 0;
-                case 2821: return Answer(output, 0, Threshold);
-                case 2822: Duration = input[0]; return 0;
-                case 2823: return Answer(output, 0, Duration);
-                case 2817:
+                case IOCTL.SENSOR_ACCEL_GET_CHIP_MODEL_FNCODE: return Answer(output, 0, Model);
+                case IOCTL.SENSOR_ACCEL_GET_RANGE_FNCODE: return Answer(output, sizeof(int), FullScaleSetting);
+                case IOCTL.SENSOR_READ_REGISTER_FNCODE: output[0] = Registers[input[0]]; return 1;
+                case IOCTL.SENSOR_ACCEL_FREEFALL_ENABLE_FNCODE: Enabled = input[0] != 0; return 0;
+                case IOCTL.SENSOR_ACCEL_FREEFALL_GET_ENABLED_STATE_FNCODE: return Answer(output, 0, Enabled ? 1 : 0);
+                case IOCTL.SENSOR_ACCEL_FREEFALL_SET_THRESHOLD_FNCODE: Threshold = input[0]; return 0;
+                case IOCTL.SENSOR_ACCEL_FREEFALL_GET_THRESHOLD_FNCODE: return Answer(output, 0, Threshold);
+                case IOCTL.SENSOR_ACCEL_FREEFALL_SET_DURATION_FNCODE: Duration = input[0]; return 0;
+                case IOCTL.SENSOR_ACCEL_FREEFALL_GET_DURATION_FNCODE: return Answer(output, 0, Duration);
+                case IOCTL.SENSOR_ACCEL_FREEFALL_WAIT_FOR_STATE_CHANGE_FNCODE:
                     // Waits for the parked state to change, or 50 ms, then gives 1 (idle) or 2 (parked).
                     bool parked = Parked;
                     for (int waited = 0; waited < 50 && Parked == parked; waited += 5)
