@@ -118,7 +118,7 @@ namespace HDDFreeFallProtection
                 // Blocks the caller until the driver answers. Running the await on the thread pool
                 // keeps .Result from waiting on the calling thread's context, and driver errors
                 // surface as an AggregateException.
-                FFStatus = System.Threading.Tasks.Task.Run(async () => { return await GetFFStatusAsync(); }).Result;
+                FFStatus = Task.Run(async () => { return await GetFFStatusAsync(); }).Result;
             }
 
             return retVal;
@@ -135,18 +135,18 @@ namespace HDDFreeFallProtection
             switch (sensitivity)
             {
                 case "SensitivityHIGH":
-                    System.Threading.Tasks.Task.Run(async () => { await SetFFThresholdAsync(Th_HIGH_lsb); });
-                    System.Threading.Tasks.Task.Run(async () => { await SetFFDurationAsync(Dur_HIGH_lsb); });
+                    Task.Run(async () => { await SetFFThresholdAsync(Th_HIGH_lsb); });
+                    Task.Run(async () => { await SetFFDurationAsync(Dur_HIGH_lsb); });
                     break;
 
                 case "SensitivityMEDIUM":
-                    System.Threading.Tasks.Task.Run(async () => { await SetFFThresholdAsync(Th_MEDIUM_lsb); });
-                    System.Threading.Tasks.Task.Run(async () => { await SetFFDurationAsync(Dur_MEDIUM_lsb); });
+                    Task.Run(async () => { await SetFFThresholdAsync(Th_MEDIUM_lsb); });
+                    Task.Run(async () => { await SetFFDurationAsync(Dur_MEDIUM_lsb); });
                     break;
 
                 case "SensitivityLOW":
-                    System.Threading.Tasks.Task.Run(async () => { await SetFFThresholdAsync(Th_LOW_lsb); });
-                    System.Threading.Tasks.Task.Run(async () => { await SetFFDurationAsync(Dur_LOW_lsb); });
+                    Task.Run(async () => { await SetFFThresholdAsync(Th_LOW_lsb); });
+                    Task.Run(async () => { await SetFFDurationAsync(Dur_LOW_lsb); });
                     break;
             }
         }
@@ -161,15 +161,15 @@ namespace HDDFreeFallProtection
             switch (sensitivity)
             {
                 case "SensitivityHIGH":
-                    System.Threading.Tasks.Task.Run(async () => { await SetFFDurationAsync(Dur_HIGH_lsb); });
+                    Task.Run(async () => { await SetFFDurationAsync(Dur_HIGH_lsb); });
                     break;
 
                 case "SensitivityMEDIUM":
-                    System.Threading.Tasks.Task.Run(async () => { await SetFFDurationAsync(Dur_MEDIUM_lsb); });
+                    Task.Run(async () => { await SetFFDurationAsync(Dur_MEDIUM_lsb); });
                     break;
 
                 case "SensitivityLOW":
-                    System.Threading.Tasks.Task.Run(async () => { await SetFFDurationAsync(Dur_LOW_lsb); });
+                    Task.Run(async () => { await SetFFDurationAsync(Dur_LOW_lsb); });
                     break;
             }
         }
@@ -178,17 +178,17 @@ namespace HDDFreeFallProtection
         {
             // Synchronous wrapper used only during initialisation; it blocks until the driver
             // replies.
-            return System.Threading.Tasks.Task.Run(async () => { return await GetAccModelAsync(); }).Result;
+            return Task.Run(async () => { return await GetAccModelAsync(); }).Result;
         }
 
         private static int Get_AccRange()
         {
-            return System.Threading.Tasks.Task.Run(async () => { return await GetAccRangeAsync(); }).Result;
+            return Task.Run(async () => { return await GetAccRangeAsync(); }).Result;
         }
 
         private static int Get_OdrRegValue()
         {
-            return System.Threading.Tasks.Task.Run(async () =>
+            return Task.Run(async () =>
             {
                 return await ReadRegisterAsync(0x20);      //CTRL_REG1
             }).Result;
