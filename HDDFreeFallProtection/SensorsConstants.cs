@@ -728,64 +728,64 @@ namespace HDDFreeFallProtection
         /// </summary>
         public static string F_Read_Function(string Valore, string MaskReg)
         {
-            string ret;
-            string varstr = "";
-            char[] tmp0, tmp1;
-            char[] hprigit = new char[8];
-            bool cond = false;
+            string binary;
+            string masked = "";
+            char[] binaryChars, maskChars;
+            char[] maskedChars = new char[8];
+            bool isHex = false;
 
-            // A Valore of any other length leaves cond false, so the method returns "" without
+            // A Valore of any other length leaves isHex false, so the method returns "" without
             // parsing; Valore must not be null, because Length is read directly.
             if (Valore.Length == 2)
             {
-                char hwchar = Convert.ToChar(Valore.Substring(0, 1));
-                char hwchar2 = Convert.ToChar(Valore.Substring(1, 1));
-                if (Check_Val_Char(hwchar) && Check_Val_Char(hwchar2))
+                char highDigit = Valore[0];
+                char lowDigit = Valore[1];
+                if (Check_Val_Char(highDigit) && Check_Val_Char(lowDigit))
                 {
-                    cond = true;
+                    isHex = true;
                 }
                 else
                 {
-                    cond = false;
+                    isHex = false;
                 }
             }
 
-            if (cond)
+            if (isHex)
             {
                 // Base-2 conversion drops leading zeros, e.g. "05" becomes "101", so the string is
                 // padded below.
-                ret = Convert.ToString(Convert.ToInt32(Valore, 16), 2);
+                binary = Convert.ToString(Convert.ToInt32(Valore, 16), 2);
 
-                // hntmp is computed before the loop because ret grows inside it: "101" gives hntmp
-                // 5 and ends as "00000101". The hex check caps the value at 0xFF, so ret never
-                // exceeds eight digits.
-                int hntmp = 8 - ret.Length;
-                if (ret.Length < 8)
+                // padding is computed before the loop because binary grows inside it: "101" gives
+                // padding 5 and ends as "00000101". The hex check caps the value at 0xFF, so binary
+                // never exceeds eight digits.
+                int padding = 8 - binary.Length;
+                if (binary.Length < 8)
                 {
-                    for (int hwcont = 0; hwcont < hntmp; hwcont++)
+                    for (int i = 0; i < padding; i++)
                     {
-                        ret = "0" + ret;
+                        binary = "0" + binary;
                     }
                 }
 
-                tmp0 = ret.ToCharArray();
-                tmp1 = MaskReg.ToCharArray();
+                binaryChars = binary.ToCharArray();
+                maskChars = MaskReg.ToCharArray();
                 // Index 0 is bit 7 because the binary string is most-significant first, matching
                 // how the patterns in Get_AccODRfreq are written.
-                for (int hwcont = 0; hwcont < 8; hwcont++)
+                for (int i = 0; i < 8; i++)
                 {
-                    if (tmp1[hwcont] == 'x')
+                    if (maskChars[i] == 'x')
                     {
-                        hprigit[hwcont] = tmp1[hwcont];
+                        maskedChars[i] = maskChars[i];
                     }
                     else
                     {
-                        hprigit[hwcont] = tmp0[hwcont];
+                        maskedChars[i] = binaryChars[i];
                     }
                 }
-                varstr = new string(hprigit);
+                masked = new string(maskedChars);
             }
-            return varstr;
+            return masked;
         }
 
         /// <summary>
