@@ -56,7 +56,7 @@ namespace HDDFreeFallProtection
             this.Suspending += OnSuspending;
             this.Resuming += OnResuming;
             //open AppService Connection
-            (Current as App).AppServiceConnected += MainPage_AppServiceConnected;
+            AppServiceConnected += App_AppServiceConnected;
 
             // The launch task is discarded and not awaited, so the constructor continues straight
             // on to start device enumeration in parallel with the helper's startup.
@@ -105,7 +105,7 @@ namespace HDDFreeFallProtection
                 if (args.TaskInstance.TriggerDetails is AppServiceTriggerDetails appService)
                 {
                     connection = appService.AppServiceConnection;
-                    // Raises the event with null args, which runs MainPage_AppServiceConnected and
+                    // Raises the event with null args, which runs App_AppServiceConnected and
                     // sends the registry query.
                     AppServiceConnected?.Invoke(this, null);
                 }
@@ -122,7 +122,7 @@ namespace HDDFreeFallProtection
 
 
         // get Connection in Background Task
-        private void MainPage_AppServiceConnected(object sender, EventArgs e)
+        private void App_AppServiceConnected(object sender, EventArgs e)
         {
             // The query runs on the thread pool so the activation handler returns at once. The
             // task is discarded, so an exception inside it is not observed and the timeout path
@@ -136,7 +136,7 @@ namespace HDDFreeFallProtection
         {           
             // A null connection means activation never delivered one, and startup is failed with
             // the service error.
-            if ((Application.Current as App).DatabaseServiceConnection != null)
+            if (DatabaseServiceConnection != null)
             {
 
                 //Create a message for the AppService
@@ -145,7 +145,7 @@ namespace HDDFreeFallProtection
                 message.Add("request", "RunRegKeysQuery");
 
                 //Send the message and wait for a response
-                var Response = await (Current as App).DatabaseServiceConnection.SendMessageAsync(message);
+                var Response = await DatabaseServiceConnection.SendMessageAsync(message);
 
                 //Get the response
                 if (Response.Status == AppServiceResponseStatus.Success)
