@@ -176,7 +176,7 @@ namespace regKeysBridge
                 // Registry value names are case-insensitive, so upper-casing doesn't change which
                 // value is found. The cast accepts only string data, so a DWORD value throws
                 // InvalidCastException and comes back as null. A missing value also gives null.
-                return ((string)rk.GetValue((KeyName.ToUpper())));
+                return (string)rk.GetValue(KeyName.ToUpper());
             }
             catch
             {
@@ -259,9 +259,8 @@ namespace regKeysBridge
         /// </summary>
         private static IAsyncOperation<AppServiceResponseStatus> SendUnknownRequestErrorAsync(AppServiceRequest request, string requestString)
         {
-            string unknownRequestError = "Unknown Request";
             var message = new ValueSet();
-            message.Add("ErrorMessage", unknownRequestError);
+            message.Add("ErrorMessage", "Unknown Request");
             return request.SendResponseAsync(message);
         }
     }
