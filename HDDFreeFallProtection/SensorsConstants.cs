@@ -437,14 +437,14 @@ namespace HDDFreeFallProtection
 
 
         /// <summary>
-        /// Returns the output data rate in Hz decoded from the rate register value OrdACC for the
+        /// Returns the output data rate in Hz decoded from the rate register value OdrACC for the
         /// given model. The value becomes a two-digit hex string, and F_Read_Function reduces it to
         /// an eight-character pattern that shows the selected bits as '0' or '1' and the rest as
         /// 'x', so the case labels read like the register layout. The result is 0 for power-down,
         /// for unknown models and for bit patterns the tables do not list. Values above 0xFF or
         /// below zero give more than two hex digits and an empty pattern, so they also return 0.
         /// </summary>
-        public static double Get_AccODRfreq(int ModelACC, int OrdACC)
+        public static double Get_AccODRfreq(int ModelACC, int OdrACC)
         {
             // 0 is returned whenever no case matches, so it serves as both the power-down rate and
             // the unknown result.
@@ -455,7 +455,7 @@ namespace HDDFreeFallProtection
             // "X" gives uppercase hex without padding: 0x5 becomes "5" and 0x57 becomes "57". The
             // next step pads single digits because F_Read_Function rejects anything that is not
             // exactly two characters.
-            ByteHex = OrdACC.ToString("X");
+            ByteHex = OdrACC.ToString("X");
             if (ByteHex.Length == 1)
             {
                 ByteHex = "0" + ByteHex;
@@ -485,7 +485,7 @@ namespace HDDFreeFallProtection
                 case ST_SENSOR_ACCEL_MODEL_LIS2DH: //ACC LIS2DH
                 case ST_SENSOR_ACCEL_MODEL_LIS3DE: //ACC LIS3DE
                 case ST_SENSOR_ACCEL_MODEL_LNG2DM: //ACC LNG2DM
-                    // With OrdACC 0x57 the binary is 01010111, so bit 3 alone gives "xxxx0xxx" and
+                    // With OdrACC 0x57 the binary is 01010111, so bit 3 alone gives "xxxx0xxx" and
                     // bits 7-4 give "0101xxxx", which the first table maps to 100.
                     modevar0 = F_Read_Function(ByteHex, "xxxx1xxx");
                     modevar1 = F_Read_Function(ByteHex, "1111xxxx");
