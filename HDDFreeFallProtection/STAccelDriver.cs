@@ -226,7 +226,7 @@ namespace HDDFreeFallProtection
             // order.
             await STDevice.SendIOControlAsync(iocControlCode, null, outbuf.AsBuffer());
 
-            return (BitConverter.ToInt32(outbuf, 0));
+            return BitConverter.ToInt32(outbuf, 0);
         }
 
         public async static Task<int> GetAccRangeAsync()
